@@ -325,7 +325,7 @@ public class BallDirector : MonoBehaviour
             ball[i].GetComponent<BallController>().t.timeScale = nor_tc * 6;
         }
 
-        for (int i = ball.Count - 1; i <= 1; i--)
+        for (int i = ball.Count - 1; i >= 1; i--)
         {
             ball.RemoveAt(i);
         }
