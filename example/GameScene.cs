@@ -50,7 +50,7 @@ public static class GameScene
         sounds.se_n_ball_destroy = new AudioClip { name = "n_ball_destroy" };
         sounds.se_b_ball_destroy = new AudioClip { name = "b_ball_destroy" };
 
-        Make("Player", new Vector3(0, 0, -1));
+        Make("Player", new Vector3(0, 0, -1)).AddComponent<PlayerController>();
         Make("Process", new Vector3(0, 5.7f, -2)).AddComponent<Image>().fillAmount = 0f;
         Make("Level", new Vector3(-8.5f, 5.3f, -2)).AddComponent<PresentLevelController>();
         Make("Start_Point", new Vector3(-11.5f, 5, 0)).AddComponent<Collider>().gameObject.tag = "Start_Point";

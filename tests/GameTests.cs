@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -20,6 +21,41 @@ public class GameTests
             Engine.Step(GameScene.step);
         }
         Assert.True(done(), "not done after " + seconds + " s");
+    }
+
+    private static StringWriter log;
+
+    private static GameObject Gun => GameObject.FindGameObjectsWithTag("Ball").Single(b => b.transform.parent != null);
+    private static BallController Script(GameObject ball) => ball.GetComponent<BallController>();
+    private static MeshRenderer Model(GameObject ball) => ball.transform.Find("Ball").GetComponent<MeshRenderer>();
+    private static bool Alive(GameObject ball) => GameObject.FindGameObjectsWithTag("Ball").Contains(ball);
+
+    // The scene with its settings, from the random seed on, until play; what the game writes goes to the log.
+    private static void Play(string mode, int lv, int seed, Action<BallGenerator> settings)
+    {
+        Console.SetOut(log = new StringWriter());
+        GameScene.Build(mode, lv);
+        UnityEngine.Random.InitState(seed);
+        settings(Generator);
+        WaitUntil(() => Game.game == GameDirector.GAME.PLAY, 10f);
+        GameScene.Wait(0.1f);
+    }
+
+    // Paints balls k - 1 to k + 2 and the loaded ball; colours are indexes of ball_mat (R G B P).
+    private static void Paint(int k, params int[] colours)
+    {
+        for (int i = 0; i < 4; i++)
+        {
+            Model(Chain[k - 1 + i]).material = Generator.ball_mat[colours[i]];
+        }
+        Model(Gun).material = Generator.ball_mat[colours[4]];
+    }
+
+    // Clicks on the ball, a little ahead of it on the top run where the chain runs towards +x, and lets the shot land.
+    private static void ShootAt(GameObject ball, float ahead = 0.15f)
+    {
+        GameScene.Click(ball.transform.position.x + ahead, ball.transform.position.y);
+        GameScene.Wait(0.5f);
     }
 
     private static float Gap(int i) => (Chain[i - 1].transform.position - Chain[i].transform.position).magnitude;
@@ -94,5 +130,123 @@ public class GameTests
         Assert.NotEmpty(GameObject.FindGameObjectsWithTag("Ball"));
         GameScene.Wait(20f); // 80 units at six times the speed
         Assert.DoesNotContain(GameObject.FindGameObjectsWithTag("Ball"), b => b.transform.parent == null);
+    }
+
+    [Fact]
+    public void AClickShootsTheLoadedBallAMissGoesOffScreenAndTheObstacleBlowsItUp()
+    {
+        Play("Story", 3, 1, g => { });
+        GameObject shot = Gun;
+        Assert.Equal(BallController.STATE.LOADGUN, Script(shot).state);
+        GameScene.Click(-10f, -0.6f);
+        Assert.Null(shot.transform.parent);
+        Assert.Equal(BallController.STATE.SHOOT, Script(shot).state);
+        GameScene.Wait(0.2f);
+        Assert.InRange(shot.transform.position.x, -6f, -4f);
+        Assert.NotSame(shot, Gun);
+        GameScene.Wait(0.3f);
+        Assert.False(Alive(shot));
+
+        shot = Gun;
+        string colour = Model(shot).material.name.Substring(5, 1);
+        GameScene.Click(0f, -5f);
+        GameScene.Wait(0.3f);
+        Assert.False(Alive(shot));
+        Assert.NotNull(GameObject.Find("Explosion_" + colour));
+        Assert.Contains("sound: obstacle", log.ToString());
+    }
+
+    [Fact]
+    public void InStoryWithTheTailInAndFiveOrFewerBallsTheLoadedBallTakesTheColourOfBall1()
+    {
+        Play("Story", 3, 1, g => { g.kinds_of_ball = 1; g.add_ball_limit = 21; });
+        WaitUntil(() => Chain[20].transform.position.x > -10f, 20f);
+        Paint(19, 1, 2, 3, 0, 0); // R R ... R G B P T
+        ShootAt(Chain[5]);
+        Assert.Equal(5, Chain.Count);
+        GameScene.Click(-10f, -0.6f); // the red loaded before
+        for (int i = 1; i <= 3; i++)
+        {
+            GameScene.Wait(0.2f);
+            Assert.Equal(Model(Chain[1]).material.name, Model(Gun).material.name);
+            Model(Chain[1]).material = Generator.ball_mat[i];
+            GameScene.Click(-10f, -0.6f);
+        }
+    }
+
+    [Fact]
+    public void AShotIsInsertedThreeAlikeVanishAndTheFrontStopsUntilTheBackReachesIt()
+    {
+        Play("Story", 3, 1, g => { });
+        Paint(6, 1, 0, 0, 2, 0);
+        List<GameObject> reds = new List<GameObject> { Chain[6], Chain[7], Gun };
+        ShootAt(Chain[6]);
+        Assert.Contains("sound: ball_inserting", log.ToString());
+        Assert.Contains("sound: n_ball_destroy", log.ToString());
+        Assert.DoesNotContain(reds, Alive);
+        Assert.Equal(300, Game.score);
+        Assert.Equal("1 COMBO +300", GameObject.Find("ComboPoint").GetComponent<TextMesh>().text);
+        Assert.Equal(3, GameObject.FindGameObjectsWithTag("Untagged").Count(g => g.name == "Explosion_R"));
+        Assert.Equal(3, GameObject.FindGameObjectsWithTag("Untagged").Count(g => g.name == "NormalPoint"));
+
+        float head = Chain[0].transform.position.x;
+        GameScene.Wait(1f);
+        Assert.Equal(head, Chain[0].transform.position.x, 3);
+        Assert.InRange(Gap(6), 2.5f, 3.5f);
+        GameScene.Wait(4f);
+        Assert.InRange(Gap(6), 0.9f, 1f);
+        Assert.True(Chain[0].transform.position.x > head + 0.3f);
+    }
+
+    [Fact]
+    public void AShotGoesInFrontOfOrBehindTheBallItHitsByTheSideItCameFrom()
+    {
+        Play("Story", 3, 1, g => { g.kinds_of_ball = 1; });
+        // on the top half the chain runs towards +x, on the lower half towards -x
+        (float x, float y, int place)[] shots = { (3, 5, 1), (-3.5f, 5, -1), (-3.5f, -4.5f, 1) };
+        foreach ((float x, float y, int place) in shots)
+        {
+            GameObject ball = null;
+            WaitUntil(() => (ball = Chain.FirstOrDefault(b => (b.transform.position - new Vector3(x, y, 0)).magnitude < 0.3f)) != null, 80f);
+            Model(Gun).material = Generator.ball_mat[1];
+            GameObject shot = Gun;
+            ShootAt(ball, 0f);
+            Assert.Equal(Chain.IndexOf(ball) + place, Chain.IndexOf(shot));
+            Assert.Equal(y < 0, shot.GetComponentInChildren<BallRotation>().is_minus_y);
+        }
+    }
+
+    [Fact]
+    public void WhenBothSidesOfTheGapAreAlikeTheFrontRewindsAndANewMatchIsTheNextCombo()
+    {
+        Play("Story", 3, 1, g => { });
+        Paint(6, 1, 0, 0, 1, 0);
+        Model(Chain[4]).material = Generator.ball_mat[1];
+        Model(Chain[3]).material = Generator.ball_mat[2];
+        Model(Chain[9]).material = Generator.ball_mat[3];
+        List<GameObject> greens = new List<GameObject> { Chain[4], Chain[5], Chain[8] };
+        float head = Chain[0].transform.position.x;
+        ShootAt(Chain[6]);
+        GameScene.Wait(1f);
+        Assert.True(Chain[0].transform.position.x < head - 1f); // back at five times the speed
+        Assert.DoesNotContain(greens, Alive);
+        Assert.Equal(300 + 2 * 100 * 3, Game.score);
+        Assert.Equal("2 COMBO +600", GameObject.FindGameObjectsWithTag("Untagged").Last(g => g.name == "ComboPoint").GetComponent<TextMesh>().text);
+    }
+
+    [Fact]
+    public void CompareBallCountsAlikeBallsOnBothSidesUpToBall1AndTheScreensEdge()
+    {
+        Play("Story", 3, 1, g => { g.kinds_of_ball = 1; });
+        Model(Chain[2]).material = Generator.ball_mat[1];
+        Model(Chain[7]).material = Generator.ball_mat[1];
+        Assert.True(Director.CompareBall(4)); // G R [R] R R G
+        Assert.Equal((3, 4), (Director.destroy_index, Director.destroy_count));
+        Assert.False(Director.CompareBall(2));
+
+        Model(Chain[2]).material = Generator.ball_mat[0];
+        Model(Chain[7]).material = Generator.ball_mat[0];
+        Assert.True(Director.CompareBall(3));
+        Assert.Equal((1, Chain.Count(b => b.transform.position.x > -11f) - 1), (Director.destroy_index, Director.destroy_count));
     }
 }
