@@ -129,7 +129,7 @@ public static class GameScene
 
     public static string Status()
     {
-        IEnumerable<string> chain = GameObject.Find("BallDirector").GetComponent<BallDirector>().ball.Select(b =>
+        IEnumerable<string> chain = GameObject.Find("BallDirector").GetComponent<BallDirector>().ball.Where(b => b).Select(b =>
         {
             string letter = b.CompareTag("Ball_Head") ? "H" : b.CompareTag("Ball_Tail") ? "T"
                 : b.transform.Find("Ball").GetComponent<MeshRenderer>().material.name.Substring(5, 1);

@@ -264,6 +264,7 @@ public class BallDirector : MonoBehaviour
             gamedir.GetComponent<GameDirector>().AddPoint(combo * 100 * count);
             effectdir.GetComponent<ScoreController>().ComboPoint(ball[index].transform.position, combo, combo * 100 * count);
         }
+        sball_bomb = false;
     }
 
     public void RewindCheck()
@@ -325,7 +326,7 @@ public class BallDirector : MonoBehaviour
             ball[i].GetComponent<BallController>().t.timeScale = nor_tc * 6;
         }
 
-        for (int i = ball.Count - 1; i >= 1; i--)
+        for (int i = ball.Count - 1; i <= 1; i--)
         {
             ball.RemoveAt(i);
         }
@@ -449,7 +450,6 @@ public class BallDirector : MonoBehaviour
                 effectdir.GetComponent<ScoreController>().BombPoint(position);
 
                 sball_bomb_exist = false;
-                sball_bomb = false;
                 break;
             case BallGenerator.SBall.SNAIL:
                 nor_tc = 0.7f;

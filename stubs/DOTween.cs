@@ -131,6 +131,7 @@ namespace DG.Tweening
             Begin();
             Apply();
             playing = andPlay;
+            Complete();
         }
 
         // Goes to the time at which waypoint index is reached.
@@ -194,17 +195,23 @@ namespace DG.Tweening
             if (backwards ? elapsed <= 0f : elapsed >= Duration(true))
             {
                 playing = false;
-                if (!backwards && !completed)
+            }
+            Complete();
+        }
+
+        // OnComplete, once, when the tween is at its end, played forward or gone to.
+        private void Complete()
+        {
+            if (!completed && elapsed >= Duration(true))
+            {
+                completed = true;
+                try
                 {
-                    completed = true;
-                    try
-                    {
-                        on_complete?.Invoke();
-                    }
-                    catch (Exception e)
-                    {
-                        Engine.Report(e);
-                    }
+                    on_complete?.Invoke();
+                }
+                catch (Exception e)
+                {
+                    Engine.Report(e);
                 }
             }
         }

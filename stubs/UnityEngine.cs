@@ -40,6 +40,9 @@ namespace UnityEngine
     {
         public string name;
 
+        // As in Unity, an object that was destroyed counts as false.
+        public static implicit operator bool(Object obj) => obj != null && !(obj is GameObject g && g.removed);
+
         public static GameObject Instantiate(GameObject original) => original.Copy(null);
 
         public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation)

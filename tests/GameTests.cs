@@ -122,14 +122,15 @@ public class GameTests
     [Fact]
     public void WhenTheHeadReachesTheHoleTheGameIsOverAndTheChainRushesIn()
     {
-        GameScene.Build("Story", 3);
+        Play("Story", 3, 1, g => { });
+        ShootAt(Chain[8]); // an inserted ball has no OnComplete of its own
         WaitUntil(() => Game.game == GameDirector.GAME.OVER, 100f);
-        GameScene.Wait(0.05f);
-        Assert.Single(Chain);
         Assert.Equal(0f, (new Vector3(6, -2, 0) - Chain[0].transform.position).magnitude, 2);
-        Assert.NotEmpty(GameObject.FindGameObjectsWithTag("Ball"));
+        GameScene.Wait(0.05f);
+        Assert.All(Chain.Skip(1).Where(b => b), b => Assert.Equal(BallController.STATE.GAMEOVER, Script(b).state));
         GameScene.Wait(20f); // 80 units at six times the speed
-        Assert.DoesNotContain(GameObject.FindGameObjectsWithTag("Ball"), b => b.transform.parent == null);
+        Assert.Equal(new[] { Chain[0] }, Chain.Where(b => b));
+        Assert.Empty(GameObject.FindGameObjectsWithTag("Ball"));
     }
 
     [Fact]
@@ -248,5 +249,97 @@ public class GameTests
         Model(Chain[7]).material = Generator.ball_mat[0];
         Assert.True(Director.CompareBall(3));
         Assert.Equal((1, Chain.Count(b => b.transform.position.x > -11f) - 1), (Director.destroy_index, Director.destroy_count));
+    }
+
+    // Makes the ball that carries a special one red between a green and a blue, with a red behind it and in the gun, and shoots.
+    private static Vector3 SetOff(BallGenerator.SBall kind)
+    {
+        GameObject carrier = Chain.Single(b => Script(b).sball == kind);
+        WaitUntil(() => carrier.transform.position.x > -8f && carrier.transform.position.y > 4.9f, 30f);
+        Paint(Chain.IndexOf(carrier), 1, 0, 0, 2, 0);
+        ShootAt(carrier);
+        return carrier.transform.position;
+    }
+
+    [Fact]
+    public void TenSecondsIntoPlayASpecialBallComesAndAMatchedBombBlastsWhatIsWithinFourUnits()
+    {
+        Play("Story", 3, 13, g => g.pre_s_ball = 3);
+        GameScene.Wait(9.8f);
+        Assert.DoesNotContain(Chain, b => Script(b).is_sball);
+        GameScene.Wait(0.3f);
+        GameObject carrier = Chain.Single(b => Script(b).is_sball);
+        Assert.Equal(BallGenerator.SBall.BOMB, Script(carrier).sball);
+        Assert.Equal("bomb", carrier.transform.Find("SBall").GetComponent<SpriteRenderer>().sprite.name);
+
+        List<GameObject> before = Chain.ToList();
+        Vector3 bomb = SetOff(BallGenerator.SBall.BOMB);
+        List<GameObject> gone = before.Where(b => !Chain.Contains(b)).ToList();
+        Assert.All(gone, b => Assert.InRange((b.transform.position - bomb).magnitude, 0f, 4f));
+        Assert.DoesNotContain(Chain, b => (b.transform.position - bomb).magnitude < 3.5f && b.transform.position.x > -10f);
+        Assert.Equal(1000 + 100 * (gone.Count + 1), Game.score);
+        Assert.NotNull(GameObject.Find("Explosion_Bomb"));
+        Assert.NotNull(GameObject.Find("BombPoint"));
+        Assert.Contains("sound: b_ball_destroy", log.ToString());
+    }
+
+    private static float Speed(GameObject ball)
+    {
+        Vector3 before = ball.transform.position;
+        GameScene.Wait(1f);
+        return (ball.transform.position - before).magnitude;
+    }
+
+    [Fact]
+    public void TwentySecondsIntoPlayASnailComesThatSlowsTheChainForTenSecondsAndAutoIsOnForTen()
+    {
+        Play("Story", 3, 1, g => { });
+        GameScene.Wait(19.8f);
+        Assert.DoesNotContain(Chain, b => Script(b).sball == BallGenerator.SBall.SNAIL);
+        GameScene.Wait(0.3f);
+        float speed = Chain[0].GetComponent<BallController>().t.PathLength() / 140;
+        SetOff(BallGenerator.SBall.SNAIL);
+        Assert.Equal(0.7f * speed, Speed(Chain.Single(b => Script(b).sball == BallGenerator.SBall.AUTO)), 1);
+
+        SetOff(BallGenerator.SBall.AUTO);
+        Assert.True(Director.sball_auto);
+        GameScene.Wait(9.5f);
+        Assert.True(Director.sball_auto);
+        GameScene.Wait(0.5f);
+        Assert.False(Director.sball_auto);
+        Assert.Equal(speed, Speed(Chain[0]), 1);
+    }
+
+    [Fact]
+    public void AfterATargetingBallTheNextShotClearsTheColourItHitsFromTheScreen()
+    {
+        Play("Story", 3, 14, g => g.pre_s_ball = 3);
+        GameScene.Wait(10.1f);
+        SetOff(BallGenerator.SBall.TARGETING);
+        Assert.True(Director.sball_targeting);
+
+        GameObject shot = Gun, target = Chain.First(b => b.CompareTag("Ball") && b.transform.position.x < 3f);
+        string colour = Model(target).material.name;
+        List<GameObject> before = Chain.ToList();
+        int score = Game.score;
+        GameScene.Click(target.transform.position.x + 0.15f, target.transform.position.y);
+        Assert.False(Director.sball_targeting);
+        Assert.Equal(BallGenerator.SBall.TARGETING, Script(shot).sball);
+        WaitUntil(() => !Alive(shot), 1f);
+        List<GameObject> gone = before.Where(b => !Chain.Contains(b)).ToList();
+        Assert.InRange(gone.Count, 2, 20);
+        Assert.All(gone, b => Assert.Equal(colour, Model(b).material.name));
+        Assert.DoesNotContain(Chain, b => b.CompareTag("Ball") && Model(b).material.name == colour && Math.Abs(b.transform.position.x) < 9.9f);
+        Assert.Equal(score + 100 * gone.Count, Game.score);
+    }
+
+    [Fact]
+    public void StoryIsClearOnceTheTailIsInAndNoColouredBallIsLeftOnScreen()
+    {
+        Play("Story", 3, 1, g => { g.kinds_of_ball = 1; g.add_ball_limit = 21; });
+        Assert.True(Chain.Last().CompareTag("Ball_Tail"));
+        Assert.Equal(GameDirector.GAME.PLAY, Game.game);
+        ShootAt(Chain[5]);
+        Assert.Equal(GameDirector.GAME.CLEAR, Game.game);
     }
 }
