@@ -101,14 +101,7 @@ public static class GameScene
         GameObject model = new GameObject("Ball");
         model.transform.parent = ball.transform;
         model.AddComponent<BallRotation>();
-        if (material != null)
-        {
-            model.AddComponent<MeshRenderer>().material = material;
-        }
-        else
-        {
-            model.AddComponent<MeshRenderer>();
-        }
+        model.AddComponent<MeshRenderer>().material = material; // the ball's is set by BallGenerator
         return ball;
     }
 

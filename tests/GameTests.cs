@@ -28,7 +28,7 @@ public class GameTests
     private static GameObject Gun => GameObject.FindGameObjectsWithTag("Ball").Single(b => b.transform.parent != null);
     private static BallController Script(GameObject ball) => ball.GetComponent<BallController>();
     private static MeshRenderer Model(GameObject ball) => ball.transform.Find("Ball").GetComponent<MeshRenderer>();
-    private static bool Alive(GameObject ball) => GameObject.FindGameObjectsWithTag("Ball").Contains(ball);
+    private static bool Alive(GameObject ball) => ball;
 
     // The scene with its settings, from the random seed on, until play; what the game writes goes to the log.
     private static void Play(string mode, int lv, int seed, Action<BallGenerator> settings)
