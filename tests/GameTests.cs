@@ -213,7 +213,9 @@ public class GameTests
             GameObject shot = Gun;
             ShootAt(ball, 0f);
             Assert.Equal(Chain.IndexOf(ball) + place, Chain.IndexOf(shot));
-            Assert.Equal(y < 0, shot.GetComponentInChildren<BallRotation>().is_minus_y);
+            float turn = shot.transform.Find("Ball").localRotation.eulerAngles.y; // the model rolls the other way on the lower half
+            GameScene.Wait(GameScene.step);
+            Assert.Equal(y < 0 ? -5 : 5, Math.IEEERemainder(shot.transform.Find("Ball").localRotation.eulerAngles.y - turn, 360), 2);
         }
     }
 
