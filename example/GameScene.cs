@@ -130,8 +130,8 @@ public static class GameScene
             string mark = icon == null ? "" : "[" + icon.GetComponent<SpriteRenderer>().sprite?.name + "]";
             return $"{letter}{mark}({b.transform.position.x:F1},{b.transform.position.y:F1})";
         });
-        return $"{Time.time:F2}s {GameObject.Find("GameDirector").GetComponent<GameDirector>().game}"
-            + $" score {GameObject.Find("GameDirector").GetComponent<GameDirector>().score}"
+        GameDirector game = GameObject.Find("GameDirector").GetComponent<GameDirector>();
+        return $"{Time.time:F2}s {game.game} score {game.score}"
             + $" fill {GameObject.Find("Process").GetComponent<Image>().fillAmount:F2} | " + string.Join(" ", chain);
     }
 }

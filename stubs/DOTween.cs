@@ -74,10 +74,11 @@ namespace DG.Tweening
             all.Add(this);
         }
 
+        // DOPath built the path open: only a closed one is built again.
         public Tween SetOptions(bool closePath)
         {
             close_path = closePath;
-            return Build();
+            return closePath ? Build() : this;
         }
 
         public Tween SetLookAt(float lookAhead)
@@ -241,8 +242,12 @@ namespace DG.Tweening
                 return;
             }
             target.position = PathGetPoint(share);
+            if (look_ahead < 0f)
+            {
+                return;
+            }
             Vector3 ahead = PathGetPoint(share + look_ahead) - target.position;
-            if (look_ahead >= 0f && ahead.magnitude > 0f)
+            if (ahead.magnitude > 0f)
             {
                 target.localRotation = Quaternion.Euler(0f, 0f, (float)(Math.Atan2(ahead.y, ahead.x) * 180 / Math.PI));
             }
