@@ -425,6 +425,11 @@ public class BallDirector : MonoBehaviour
                     }
                 }
 
+                if (targetindex.Count == 0)
+                {
+                    break;
+                }
+
                 for (int i = targetindex[targetindex.Count - 1]; i >= 0; i--)
                 {
                     ball[i].GetComponent<BallController>().state = BallController.STATE.STOP;
@@ -439,6 +444,7 @@ public class BallDirector : MonoBehaviour
                 {
                     ball.RemoveAt(targetindex[i]);
                 }
+                destroy_index = targetindex[targetindex.Count - 1] - targetindex.Count + 1;
                 ball[0].GetComponent<BallController>().state = BallController.STATE.STOP;
                 ball[0].GetComponent<BallController>().t.Pause();
 
@@ -495,6 +501,11 @@ public class BallDirector : MonoBehaviour
             }
         }
 
+        if (targetindex.Count == 0)
+        {
+            return;
+        }
+
         for (int i = targetindex[targetindex.Count - 1]; i >= 0; i--)
         {
             ball[i].GetComponent<BallController>().state = BallController.STATE.STOP;
@@ -505,6 +516,7 @@ public class BallDirector : MonoBehaviour
             ball[targetindex[i]].GetComponent<BallController>().state = BallController.STATE.DESTROY;
             ball.RemoveAt(targetindex[i]);
         }
+        destroy_index = targetindex[targetindex.Count - 1] - targetindex.Count + 1;
 
         soundpool.GetComponent<SoundPoolController>().PlaySound_BBallDestroy();
         StartCoroutine("IndexUpdate_Destroy");

@@ -283,6 +283,12 @@ public class GameTests
         Assert.NotNull(GameObject.Find("Explosion_Bomb"));
         Assert.NotNull(GameObject.Find("BombPoint"));
         Assert.Contains("sound: b_ball_destroy", log.ToString());
+        int gap = Enumerable.Range(1, Chain.Count - 1).First(i => before.IndexOf(Chain[i]) != before.IndexOf(Chain[i - 1]) + 1);
+        Assert.Equal(gap, Director.destroy_index); // the rewind check looks across the blast's gap
+
+        int count = Chain.Count;
+        Director.SBallCheck(new Vector3(-14f, 5f, 0), BallGenerator.SBall.BOMB); // no ball on screen within four units
+        Assert.Equal(count, Chain.Count);
     }
 
     private static float Speed(GameObject ball)
@@ -333,6 +339,28 @@ public class GameTests
         Assert.All(gone, b => Assert.Equal(colour, Model(b).material.name));
         Assert.DoesNotContain(Chain, b => b.CompareTag("Ball") && Model(b).material.name == colour && Math.Abs(b.transform.position.x) < 9.9f);
         Assert.Equal(score + 100 * gone.Count, Game.score);
+
+        int count = Chain.Count;
+        Director.DestroyBallTargeting(colour); // none of it left on screen
+        Assert.Equal(count, Chain.Count);
+    }
+
+    [Fact]
+    public void AfterATargetingShotTheFrontRewindsWhenTheBallsEitherSideOfItsGapAreAlike()
+    {
+        Play("Story", 3, 14, g => g.pre_s_ball = 3);
+        GameScene.Wait(10.1f);
+        SetOff(BallGenerator.SBall.TARGETING); // its match leaves a gap behind, and the front stopped
+        GameObject target = Chain.First(b => b.CompareTag("Ball") && b.transform.position.x < 3f);
+        for (int i = 1; i < Chain.Count; i++)
+        {
+            Model(Chain[i]).material = Generator.ball_mat[2 + i % 2]; // B and P in turn
+        }
+        Model(target).material = Generator.ball_mat[0];
+        float head = Script(Chain[0]).t.ElapsedPercentage();
+        ShootAt(target);
+        Assert.False(Alive(target));
+        Assert.True(Script(Chain[0]).t.ElapsedPercentage() < head);
     }
 
     [Fact]
