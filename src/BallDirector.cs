@@ -181,8 +181,8 @@ public class BallDirector : MonoBehaviour
 
     public bool CompareBall(int index)
     {
-        int num = 0;
-        int num2 = 0;
+        int front_count = 0;
+        int back_count = 0;
 
         if (index > 1)
         {
@@ -190,7 +190,7 @@ public class BallDirector : MonoBehaviour
             while (ball[index].transform.Find("Ball").GetComponent<MeshRenderer>().material.name
                 == ball[i].transform.Find("Ball").GetComponent<MeshRenderer>().material.name)
             {
-                num++;
+                front_count++;
                 i--;
                 if (i == 0)
                 {
@@ -207,7 +207,7 @@ public class BallDirector : MonoBehaviour
             {
                 if (ball[j].CompareTag("Ball"))
                 {
-                    num2++;
+                    back_count++;
                 }
                 j++;
                 if (!ball[j].CompareTag("Ball"))
@@ -223,10 +223,10 @@ public class BallDirector : MonoBehaviour
             }
         }
 
-        if (num + num2 >= 2)
+        if (front_count + back_count >= 2)
         {
-            destroy_index = index - num;
-            destroy_count = num + num2 + 1;
+            destroy_index = index - front_count;
+            destroy_count = front_count + back_count + 1;
             return true;
         }
 
