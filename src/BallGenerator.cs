@@ -244,7 +244,7 @@ public class BallGenerator : MonoBehaviour
                 balldir.GetComponent<BallDirector>().ball.Add(ball);
                 add_ball_count++;
 
-                float current_process = (float)add_ball_count / (float)add_ball_limit;
+                float current_process = (float)add_ball_count / add_ball_limit;
                 pb.GetComponent<Image>().fillAmount = current_process;
 
                 return ball;
