@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// The game's jobs, through the example's scene and the real scripts on the stand-in's frame loop.
+// The game played through the example's scene and the real scripts on the stand-in's frame loop.
 public class GameTests
 {
     private static GameDirector Game => GameObject.Find("GameDirector").GetComponent<GameDirector>();
